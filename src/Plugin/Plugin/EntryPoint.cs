@@ -13,6 +13,9 @@ using System.Windows;
 using Plugin.App.Interfaces;
 using Plugin.App.Wpf.ViewModels;
 using Plugin.App.Wpf.Views;
+using Plugin.App.Wpf.ViewModels.Configs;
+using ReactiveUI;
+using Splat;
 
 namespace Plugin
 {
@@ -26,6 +29,11 @@ namespace Plugin
 
         public override ContainerBuilder PreBuild(ContainerBuilder builder, Assembly assembly)
         {
+            Locator.CurrentMutable.Register(() => new OemConfigurationView(), typeof(IViewFor<OemConfigurationViewModel>));
+            Locator.CurrentMutable.Register(() => new AdditionalConfigurationView(), typeof(IViewFor<AdditionalConfigurationViewModel>));
+            Locator.CurrentMutable.Register(() => new ScanHandlingView(), typeof(IViewFor<ScanHandlingViewModel>));
+            Locator.CurrentMutable.Register(() => new CheckInErrorView(), typeof(IViewFor<CheckInErrorViewModel>));
+            Locator.CurrentMutable.Register(() => new CustomNotificationView(), typeof(IViewFor<CustomNotificationViewModel>));
             return base.PreBuild(builder, assembly);
         }
     }

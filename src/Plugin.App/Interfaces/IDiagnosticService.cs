@@ -1,0 +1,8 @@
+namespace Plugin.App.Interfaces;
+
+/// <summary>
+/// Сервис диагностики плагина.
+/// </summary>
+public interface IDiagnosticService
+{
+}
