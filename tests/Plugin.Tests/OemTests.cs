@@ -71,7 +71,7 @@ public class OemTests
     }
 
     [Fact]
-    public void OrderEditButtonTakesScannedCodeThroughAuthorizationToErrorScreen()
+    public void ButtonsOpenSettingsAndTakeScannedCodeThroughAuthorizationToErrorScreen()
     {
         using var env = new TestEnvironment();
         env.SaveRegisteredConfig();
@@ -96,9 +96,12 @@ public class OemTests
         views.ScannedCode = null;
         checkIn((new TestOrder(), env.Host, null));
 
-        Assert.Equal(3, views.Shown.Count);
+        env.Host.PluginsMenuButtons["OEM"]((null, null));
+
+        Assert.Equal(4, views.Shown.Count);
         Assert.StartsWith("ошибка: Клиент с кодом 42", views.Shown[0]);
         Assert.Equal("ошибка: Код клиента должен быть числом: абв", views.Shown[1]);
         Assert.StartsWith("УСПЕШНО", views.Shown[2]);
+        Assert.Equal("настройки", views.Shown[3]);
     }
 }
