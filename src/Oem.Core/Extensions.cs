@@ -1,3 +1,4 @@
+using System.Net;
 using System.Reactive.Disposables;
 using Autofac;
 using Oem.Client.Interfaces;
@@ -46,8 +47,15 @@ public static class ContainerExtensions
             return;
 
         string errorMessage = $"Код клиента должен быть числом: {code}";
-        if (int.TryParse(code, out var clientId) && loyaltyService.TryAuthorizate(clientId, order, operationService, out errorMessage))
-            return;
+        try
+        {
+            if (int.TryParse(code, out var clientId) && loyaltyService.TryAuthorizate(clientId, order, operationService, out errorMessage))
+                return;
+        }
+        catch (WebException ex)
+        {
+            errorMessage = ex.Message;
+        }
 
         viewService.ShowCheckInError(errorMessage, operationService, order);
     }

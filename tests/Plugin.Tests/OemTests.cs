@@ -95,13 +95,17 @@ public class OemTests
         checkIn((new TestOrder(), env.Host, null));
         views.ScannedCode = null;
         checkIn((new TestOrder(), env.Host, null));
+        env.Configs.Save(new OemConfig { ProcessingHost = "http://127.0.0.1:1" });
+        views.ScannedCode = "123456";
+        checkIn((new TestOrder(), env.Host, null));
 
         env.Host.PluginsMenuButtons["OEM"]((null, null));
 
-        Assert.Equal(4, views.Shown.Count);
+        Assert.Equal(5, views.Shown.Count);
         Assert.StartsWith("ошибка: Клиент с кодом 42", views.Shown[0]);
         Assert.Equal("ошибка: Код клиента должен быть числом: абв", views.Shown[1]);
         Assert.StartsWith("УСПЕШНО", views.Shown[2]);
-        Assert.Equal("настройки", views.Shown[3]);
+        Assert.StartsWith("ошибка: ", views.Shown[3]);
+        Assert.Equal("настройки", views.Shown[4]);
     }
 }

@@ -4,11 +4,13 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Concurrency;
+using Autofac;
 using Autofac.Core;
 using Oem.Client.Models;
 using Oem.Client.Services;
 using Oem.Core.Interfaces;
 using Oem.Server;
+using Plugin.App.Wpf.ViewModels;
 using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.Enums;
 using Plugin.Sdk.Wpf.Interfaces;
@@ -97,9 +99,12 @@ public class RecordingViews : IViewService, IDialogService
 
     public void ShowNotification(string title, string descriptionNormal, string descriptionBold) => Shown.Add($"{title}: {descriptionNormal} {descriptionBold}");
 
+    /// <summary>Окно закрыто своей кнопкой окна: ожидание сканера остаётся без кода, другие модели не создаются.</summary>
     public TViewModel ShowDialog<TViewModel>(ProcessAttachingType attachingType, params Parameter[] parameters)
     {
         Shown.Add(typeof(TViewModel).Name);
-        return default;
+        return typeof(TViewModel) == typeof(ScanHandlingViewModel)
+            ? (TViewModel)(object)new ScanHandlingViewModel((IOrder)((TypedParameter)parameters[0]).Value, null)
+            : default;
     }
 }

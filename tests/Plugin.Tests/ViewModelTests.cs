@@ -1,6 +1,8 @@
+using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Oem.Core.Services;
+using Plugin.App.Services;
 using Plugin.App.Wpf.ViewModels;
 using Plugin.App.Wpf.ViewModels.Configs;
 using ReactiveUI;
@@ -28,6 +30,15 @@ public class ViewModelTests
         Assert.Equal(config.ApiKey, viewModel.ApiKey);
         Assert.Equal(config.StoreId, viewModel.StoreId);
         Assert.True(viewModel.SaveConfigCommand.CanExecute.FirstAsync().Wait());
+    }
+
+    [Fact]
+    public void AdditionalSettingsBeforeLoadFailOnlyTheCommand()
+    {
+        using var env = new TestEnvironment();
+        var viewModel = Configuration(env, new RecordingViews());
+
+        Assert.Throws<NullReferenceException>(() => viewModel.ShowAdditionalConfigurationCommand.Execute().Wait());
     }
 
     [Fact]
@@ -66,5 +77,15 @@ public class ViewModelTests
         Assert.True(env.Host.OrderEditBarcodeScanned.Raise(("222222", order, env.Host, null)));
         Assert.False(env.Host.OrderEditBarcodeScanned.Raise(("333333", order, env.Host, null)));
         Assert.Equal("222222", viewModel.Code);
+    }
+
+    [Fact]
+    public void ScanWaitingClosedByWindowButtonReleasesScanner()
+    {
+        using var env = new TestEnvironment();
+        var order = new TestOrder();
+
+        Assert.Null(new ViewService(new RecordingViews(), null).ShowScanWaiting(env.Host, order));
+        Assert.False(env.Host.OrderEditBarcodeScanned.Raise(("222222", order, env.Host, null)));
     }
 }

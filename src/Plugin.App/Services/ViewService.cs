@@ -49,8 +49,11 @@ public class ViewService : IViewService
     }
 
     /// <inheritdoc />
-    public string ShowScanWaiting(IOperationService operationService, IOrder order) =>
-        _dialogService.ShowDialog<ScanHandlingViewModel>(ProcessAttachingType.Desktop, new TypedParameter(typeof(IOrder), order)).Code;
+    public string ShowScanWaiting(IOperationService operationService, IOrder order)
+    {
+        using var viewModel = _dialogService.ShowDialog<ScanHandlingViewModel>(ProcessAttachingType.Desktop, new TypedParameter(typeof(IOrder), order));
+        return viewModel.Code;
+    }
 
     /// <inheritdoc />
     public void ShowConfiguration() => _dialogService.ShowDialog<OemConfigurationViewModel>(ProcessAttachingType.Desktop);

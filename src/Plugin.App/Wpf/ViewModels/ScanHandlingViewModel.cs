@@ -11,7 +11,7 @@ namespace Plugin.App.Wpf.ViewModels
     /// <summary>
     /// Представляет ViewModel для ScanHandlingView: ждёт код клиента со сканера на экране заказа.
     /// </summary>
-    public class ScanHandlingViewModel : ReactiveObject, IRoutableViewModel
+    public class ScanHandlingViewModel : ReactiveObject, IRoutableViewModel, IDisposable
     {
         private readonly IOrder _order;
         private readonly IDisposable _scanSubscription;
@@ -58,6 +58,9 @@ namespace Plugin.App.Wpf.ViewModels
                 },
                 RxApp.MainThreadScheduler);
         }
+
+        /// <inheritdoc />
+        public void Dispose() => _scanSubscription.Dispose();
 
         private bool OnBarcodeScanned((string barcode, IOrder order, IOperationService os, IViewManager vm) scan)
         {

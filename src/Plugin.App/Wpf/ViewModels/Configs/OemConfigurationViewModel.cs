@@ -75,6 +75,8 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
             disposables.Add(LoadConfigCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)));
             disposables.Add(SaveConfigCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)));
+            disposables.Add(RegisterCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)));
+            disposables.Add(ShowAdditionalConfigurationCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)));
 
             _disposables = disposables;
         }
